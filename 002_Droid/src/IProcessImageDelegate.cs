@@ -1,0 +1,6 @@
+using Android.Graphics;
+
+public interface IProcessImageDelegate
+{
+    void ProcessCapturedImage(Bitmap imageData);
+}
