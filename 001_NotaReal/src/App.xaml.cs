@@ -11,6 +11,9 @@ namespace NotaReal
 {
 	public partial class App : Application
 	{
+        // Endereco do servico de avaliacao; um teste ou uma execucao local aponta para outro servidor.
+        public static string UrlAvaliacao = "https://www.bcb.gov.br/api/urlAvaliacao/?servico=12671&canalPrestacao=1";
+
         public App()
 		{
 			InitializeComponent();
@@ -29,7 +32,7 @@ namespace NotaReal
         public static async void chamaAvaliacao() {
 
             try {
-                string urlCall = "https://www.bcb.gov.br/api/urlAvaliacao/?servico=12671&canalPrestacao=1";
+                string urlCall = UrlAvaliacao;
 
                 var client = new HttpClient();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

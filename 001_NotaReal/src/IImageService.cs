@@ -1,0 +1,7 @@
+namespace NotaReal
+{
+    public interface IImageService
+    {
+        string GetImagePath(string name);
+    }
+}

@@ -1,0 +1,7 @@
+namespace NotaReal
+{
+    public class LinkAvaliacao
+    {
+        public string urlAvaliacao { get; set; }
+    }
+}
