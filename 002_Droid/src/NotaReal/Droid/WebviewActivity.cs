@@ -13,7 +13,7 @@ using static Android.Media.ImageReader;
 
 namespace NotaReal.Droid
 {
-    [Activity(Label = "", NoHistory = false, Theme = "@style/SampleAppsTheme")]
+    [Activity(Label = "", MainLauncher = true, NoHistory = false, Theme = "@style/SampleAppsTheme")]
     public class WebviewActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity, IProcessImageDelegate
     {
         RelativeLayout mUILayout;
