@@ -41,9 +41,9 @@ namespace Android.Views
 
     public enum WindowManagerFlags { Fullscreen = 1024 }
 
-    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum ViewStates { Visible = 0 }
 
-    public enum ImportantForAccessibility { Auto = 0, Yes = 1, No = 2, NoHideDescendants = 4 }
+    public enum ImportantForAccessibility { NoHideDescendants = 4 }
 
     public class Window
     {
@@ -188,10 +188,11 @@ namespace Android.Views
 
         void AvisaDisponivel()
         {
+            if (!anexada || listener == null)
+                return;
             var tamanho = new Point();
             new Display().GetSize(tamanho);
-            if (anexada && listener != null)
-                Looper.MainLooper.Post(() => listener.OnSurfaceTextureAvailable(SurfaceTexture, tamanho.X, tamanho.Y));
+            Looper.MainLooper.Post(() => listener.OnSurfaceTextureAvailable(SurfaceTexture, tamanho.X, tamanho.Y));
         }
 
         // Uma copia do ultimo quadro, como no aparelho.
