@@ -37,8 +37,12 @@ namespace NotaReal.Tests
         public static void Espera(Func<bool> condicao, int segundos = 10)
         {
             var limite = DateTime.Now.AddSeconds(segundos);
-            while (!condicao())
+            var pronto = false;
+            while (true)
             {
+                Lancador.NaTela(() => pronto = condicao());
+                if (pronto)
+                    break;
                 Assert.True(DateTime.Now < limite, "a tela não chegou ao esperado: " + string.Join(" | ", Tela.Linhas));
                 Thread.Sleep(50);
             }

@@ -91,7 +91,7 @@ namespace Stubs.Launcher
                 NaTela(() => vazia = Looper.MainLooper.Pendentes == 0);
         }
 
-        static void MostraEstado()
+        static void MostraEstado() => NaTela(() =>
         {
             if (Activity.Atual.IsFinishing)
             {
@@ -102,6 +102,6 @@ namespace Stubs.Launcher
             Activity.Atual.WindowManager.DefaultDisplay.GetSize(tamanho);
             Console.WriteLine("[" + (tamanho.X > tamanho.Y ? "paisagem" : "retrato") + "] "
                 + (Application.Current.MainPage.IsVisible ? "notas: " + Navegador.Url : "câmera"));
-        }
+        });
     }
 }
