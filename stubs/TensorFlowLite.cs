@@ -43,9 +43,10 @@ namespace Xamarin.TensorFlow.Lite
             for (int i = 0; i < dados.Length; i += 4)
                 media[i / 4 % 3] += (BitConverter.ToSingle(dados, i) + 1) * 127 / pixels;
             var pesos = cores.Select(c => Math.Exp(-Math.Sqrt(c.Select((v, k) => (v - media[k]) * (v - media[k])).Sum()) / NITIDEZ)).ToArray();
+            var soma = pesos.Sum();
             var saida = output.ToArray<float[]>()[0];
             for (int i = 0; i < saida.Length; i++)
-                saida[i] = (float)(pesos[i] / pesos.Sum());
+                saida[i] = (float)(pesos[i] / soma);
         }
     }
 }

@@ -50,10 +50,9 @@ namespace NotaReal.Tests
         }
 
         // Uma pasta com um quadro PPM de uma cor so, como a camera o veria.
-        public static string Quadros(byte r, byte g, byte b)
+        public static string Quadros(params byte[] cor)
         {
             var pasta = Directory.CreateTempSubdirectory().FullName;
-            var cor = new[] { r, g, b };
             File.WriteAllBytes(Path.Combine(pasta, "0.ppm"),
                 "P6\n64 48\n255\n"u8.ToArray().Concat(Enumerable.Repeat(cor, 64 * 48).SelectMany(c => c)).ToArray());
             return pasta;

@@ -12,8 +12,6 @@ namespace NotaReal.Tests
         // As cores de referencia do modelo em Assets/model, na ordem de labels.txt.
         static readonly byte[] FUNDO = { 40, 40, 40 }, FRENTE = { 230, 230, 230 }, DEZ = { 200, 40, 50 };
 
-        static string Quadros(byte[] cor) => Apoio.Quadros(cor[0], cor[1], cor[2]);
-
         [Fact]
         public void Modo_camera_vira_a_tela_recria_e_esconde_a_pagina()
         {
@@ -76,7 +74,7 @@ namespace NotaReal.Tests
         {
             Inicia();
             var classificador = new TensorflowClassifier();
-            Bitmap Quadro(byte r, byte g, byte b) => Bitmap.LePpm(System.IO.Path.Combine(Apoio.Quadros(r, g, b), "0.ppm"));
+            Bitmap Quadro(params byte[] cor) => Bitmap.LePpm(System.IO.Path.Combine(Quadros(cor), "0.ppm"));
 
             Assert.Equal("2_10_back", classificador.Classify(Quadro(200, 40, 50)));
             Assert.Null(classificador.Classify(Quadro(195, 75, 50)));
