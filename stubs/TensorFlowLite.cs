@@ -20,6 +20,8 @@ namespace Xamarin.TensorFlow.Lite
 
     public class Interpreter : Java.Lang.Object
     {
+        // Interpretadores ainda nao fechados, contados na thread que os criou.
+        [ThreadStatic] public static int Abertos;
         const double NITIDEZ = 4;
         readonly int tamanho;
         readonly List<int[]> cores;
@@ -29,8 +31,11 @@ namespace Xamarin.TensorFlow.Lite
             var linhas = Encoding.UTF8.GetString(byteBuffer.Dados).Split('\n')
                 .Select(l => l.Trim()).Where(l => l != "" && !l.StartsWith("#")).ToList();
             tamanho = int.Parse(linhas[0]);
+            Abertos++;
             cores = linhas.Skip(1).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray()).ToList();
         }
+
+        public void Close() => Abertos--;
 
         public Tensor GetInputTensor(int inputIndex) => new Tensor(new[] { 1, tamanho, tamanho, 3 });
 

@@ -30,10 +30,13 @@ namespace Android.Graphics
 
     public class Bitmap : Java.Lang.Object
     {
-        readonly int[] pixels;
+        // Bitmaps ainda nao reciclados, contados na thread que os criou.
+        [ThreadStatic] public static int Vivos;
+        int[] pixels;
 
         Bitmap(int width, int height, int[] pixels)
         {
+            Vivos++;
             Width = width;
             Height = height;
             this.pixels = pixels;
@@ -87,7 +90,13 @@ namespace Android.Graphics
                 Array.Copy(this.pixels, (y + linha) * Width + x, pixels, offset + linha * stride, width);
         }
 
-        public void Recycle() { }
+        // Como no Android, um bitmap reciclado nao pode mais ser lido.
+        public void Recycle()
+        {
+            if (pixels != null)
+                Vivos--;
+            pixels = null;
+        }
     }
 }
 

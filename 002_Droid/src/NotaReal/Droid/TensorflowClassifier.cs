@@ -43,6 +43,7 @@ namespace NotaReal.Droid
 
             var inputString = Java.Lang.Object.FromArray(labelProb);
 
+            var original = bitmap;
             if (bitmap.Height > 1080)
             {
               bitmap = Android.Media.ThumbnailUtils.ExtractThumbnail(bitmap, (int)(bitmap.Width / 1.1), (int)(bitmap.Height / 1.4));
@@ -51,6 +52,7 @@ namespace NotaReal.Droid
             foreach (var croppedBitmap in buildCroppedBitmaps(bitmap))
             {
               var byteBuffer = GetPhotoAsByteBuffer(croppedBitmap, width, height);
+              croppedBitmap.Recycle();
 
               tflite.Run(byteBuffer, inputString);
 
@@ -89,12 +91,16 @@ namespace NotaReal.Droid
                   if (vezes >= MIN_VEZES_RECONHECIDA)
                   {
                     resultMap.Clear();
+                    tflite.Close();
+                    if (bitmap != original) bitmap.Recycle();
                     return reconhecida;
                   }
                 }
               }
             }
 
+            tflite.Close();
+            if (bitmap != original) bitmap.Recycle();
             return null;
         }
 
@@ -150,6 +156,8 @@ namespace NotaReal.Droid
             var intValues = new int[width * height];
 
             cropped.GetPixels(intValues, 0, cropped.Width, 0, 0, cropped.Width, cropped.Height);
+            cropped.Recycle();
+            bitmap.Recycle();
 
             int i = 0;
 
