@@ -134,6 +134,14 @@ namespace NotaReal.Tests
 
                 Assert.IsType<WebviewPage>(Application.Current.MainPage);
                 Assert.Equal(BASE + "app.html#/all", Url);
+
+                // Carregada outra pagina, o indicador de carga se apaga na thread da tela.
+                var webView = Pagina.FindByName<MyWebView>("_wv_notas");
+                bool? apagouNaTela = null;
+                webView.PropertyChanged += (s, e) => { if (e.PropertyName == "IsBusy" && !webView.IsBusy) apagouNaTela = Android.OS.Looper.MainLooper.IsCurrentThread; };
+                Lancador.NaTela(() => Pagina.MudaPaginaDeNotas("app.html#/cedula/f10_c2_f"));
+                Espera(() => apagouNaTela != null);
+                Assert.True(apagouNaTela);
             }
             finally
             {

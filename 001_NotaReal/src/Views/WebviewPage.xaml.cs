@@ -30,7 +30,7 @@ namespace NotaReal.Views
             _camera_texto.Text = Properties.AppResources.camera_texto;
 
             _wv_notas.Navigating += WebViewNavigating;
-            _wv_notas.Navigated += ((s, e) => Task.Delay(1000).ContinueWith(task => _wv_notas.IsBusy = false));
+            _wv_notas.Navigated += ((s, e) => Task.Delay(1000).ContinueWith(task => Device.BeginInvokeOnMainThread(() => _wv_notas.IsBusy = false)));
 
             if (Device.RuntimePlatform == "iOS")
             {
