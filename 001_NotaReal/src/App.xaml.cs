@@ -34,7 +34,7 @@ namespace NotaReal
             try {
                 string urlCall = UrlAvaliacao;
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
                 var response = await client.GetStringAsync(urlCall);
