@@ -75,14 +75,14 @@ namespace NotaReal.Tests
             Inicia();
             var classificador = new TensorflowClassifier();
             Bitmap Quadro(params byte[] cor) => Bitmap.LePpm(System.IO.Path.Combine(Quadros(cor), "0.ppm"));
-            var antes = (Bitmap.Vivos + 5, Xamarin.TensorFlow.Lite.Interpreter.Abertos);
+            var esperado = (Bitmap.Vivos + 5, Xamarin.TensorFlow.Lite.Interpreter.Abertos);
 
             Assert.Equal("2_10_back", classificador.Classify(Quadro(200, 40, 50)));
             Assert.Null(classificador.Classify(Quadro(195, 75, 50)));
             Assert.Null(classificador.Classify(Bitmap.CreateScaledBitmap(Quadro(40, 40, 40), 64, 1200, true)));
             Assert.Equal("front", classificador.Classify(Quadro(230, 230, 230)));
             // So os cinco quadros seguem vivos: cada quadro libera seus recortes e seu interpretador.
-            Assert.Equal(antes, (Bitmap.Vivos, Xamarin.TensorFlow.Lite.Interpreter.Abertos));
+            Assert.Equal(esperado, (Bitmap.Vivos, Xamarin.TensorFlow.Lite.Interpreter.Abertos));
         }
     }
 }
