@@ -32,8 +32,8 @@ namespace NotaReal.Droid
         {
             Interpreter tflite = new Interpreter(mappedByteBuffer);
 
-            var inputShape = tflite.GetInputTensor(0);
-            var shape = inputShape.Shape();
+            var inputTensor = tflite.GetInputTensor(0);
+            var shape = inputTensor.Shape();
             var width = shape[1];
             var height = shape[2];
 
@@ -41,7 +41,7 @@ namespace NotaReal.Droid
               new float[labels.Count]
             };
 
-            var inputString = Java.Lang.Object.FromArray(labelProb);
+            var output = Java.Lang.Object.FromArray(labelProb);
 
             var original = bitmap;
             if (bitmap.Height > 1080)
@@ -54,9 +54,9 @@ namespace NotaReal.Droid
               var byteBuffer = GetPhotoAsByteBuffer(croppedBitmap, width, height);
               croppedBitmap.Recycle();
 
-              tflite.Run(byteBuffer, inputString);
+              tflite.Run(byteBuffer, output);
 
-              float[][] result = (float[][])inputString.ToArray<float[]>();
+              float[][] result = output.ToArray<float[]>();
 
               List<Classification> predictions = new List<Classification>();
 
@@ -166,14 +166,13 @@ namespace NotaReal.Droid
                 for (int x = 0; x < height; x++)
                 {
                     int val = intValues[i++];
-                    System.Array.Copy(BitConverter.GetBytes(((val >> 16) & 0xFF) / 127f-1f), 0, bytes, ((y * width + x) * 3 * 4 + 0), 4);
-                    System.Array.Copy(BitConverter.GetBytes(((val >> 8) & 0xFF) / 127f-1f), 0, bytes, ((y * width + x) * 3 * 4 + 4), 4);
-                    System.Array.Copy(BitConverter.GetBytes((val & 0xFF) / 127f-1f), 0, bytes, ((y * width + x) * 3 * 4 + 8), 4);
+                    System.Array.Copy(BitConverter.GetBytes(((val >> 16) & 0xFF) / 127f-1f), 0, bytes, ((y * width + x) * PixelSize * FloatSize + 0), FloatSize);
+                    System.Array.Copy(BitConverter.GetBytes(((val >> 8) & 0xFF) / 127f-1f), 0, bytes, ((y * width + x) * PixelSize * FloatSize + FloatSize), FloatSize);
+                    System.Array.Copy(BitConverter.GetBytes((val & 0xFF) / 127f-1f), 0, bytes, ((y * width + x) * PixelSize * FloatSize + 2 * FloatSize), FloatSize);
                 }
             }
 
-            ByteBuffer byteBuffer = ByteBuffer.Wrap(bytes);
-            return byteBuffer;
+            return ByteBuffer.Wrap(bytes);
         }
 
         public int getSquareCropDimensionForBitmap(Bitmap bitmap)
