@@ -32,12 +32,10 @@ namespace NotaReal
         public static async void chamaAvaliacao() {
 
             try {
-                string urlCall = UrlAvaliacao;
-
                 using var client = new HttpClient();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                var response = await client.GetStringAsync(urlCall);
+                var response = await client.GetStringAsync(UrlAvaliacao);
 
                 // A null body or null urlAvaliacao throws here and so reaches the catch.
                 Uri uri = new Uri(JsonConvert.DeserializeObject<LinkAvaliacao>(response).urlAvaliacao);

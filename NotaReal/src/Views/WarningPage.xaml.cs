@@ -10,15 +10,13 @@ namespace NotaReal.Views
             InitializeComponent();
 
             // Fails if no platform registers IImageService, as Get then returns null.
-            ImageSource imagem_aviso = ImageSource.FromFile(DependencyService.Get<IImageService>().GetImagePath("backgroundaviso@2x"));
-            _imagem_aviso.Source = imagem_aviso;
+            _imagem_aviso.Source = ImageSource.FromFile(DependencyService.Get<IImageService>().GetImagePath("backgroundaviso@2x"));
 
             _aviso_titulo.Text = Properties.AppResources.aviso_titulo;
             _aviso_texto1.Text = Properties.AppResources.aviso_conteudo1;
             _aviso_texto2.Text = Properties.AppResources.aviso_conteudo2;
 
-            ImageSource imagem_do_botao = ImageSource.FromFile(DependencyService.Get<IImageService>().GetImagePath("botao"));
-            _aviso_botao.ImageSource = imagem_do_botao;
+            _aviso_botao.ImageSource = ImageSource.FromFile(DependencyService.Get<IImageService>().GetImagePath("botao"));
             AutomationProperties.SetHelpText(_aviso_botao, Properties.AppResources.botao_descricao);
             AutomationProperties.SetName(_aviso_botao, "");
             

@@ -278,11 +278,10 @@ namespace NotaReal.Droid
         private string TraduzNota(string reconhecida)
         {
             string[] dados = reconhecida.Split("_");
-            string nota =
+            return
                 "f" + dados[1] +
                 "_c" + dados[0] + "_" +
                 (dados[2] == "back" ? "v" : "f");
-            return nota;
         }
         #endregion
 

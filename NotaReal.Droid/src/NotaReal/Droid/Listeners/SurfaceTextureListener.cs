@@ -54,8 +54,7 @@ namespace NotaReal.Droid.Listeners
                 return;
             }
             processing = true;
-            TextureImageResponse response = new TextureImageResponse(this);
-            new ImageTask(camera, response).Execute();
+            new ImageTask(camera, new TextureImageResponse(this)).Execute();
         }
     }
 }
